@@ -23,8 +23,8 @@ namespace AppServer
 
         static void Main(string[] args)
         {
-            Host(int.Parse(args[0]), args[1], args[2]);
-            Console.WriteLine("AppServer stand-in listening on net.tcp://127.0.0.1:" + args[0] + "/IAppServerService");
+            ServiceHost host = Host(int.Parse(args[0]), args[1], args[2]);
+            Console.WriteLine("AppServer stand-in listening on " + host.Description.Endpoints[0].Address);
             Thread.Sleep(Timeout.Infinite);
         }
 
