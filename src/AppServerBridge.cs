@@ -540,7 +540,10 @@ namespace ClientBridge
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // The previous channel is overwritten without being closed.
+            // The previous channel is aborted, not closed, so its connection and server session are
+            // released at once even when a reconnect finds it broken.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
         }
         #endregion

@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
@@ -71,6 +72,15 @@ namespace ClientBridge.Tests
             return (object[])data;
         }
 
+        /// <summary>
+        /// Counts this machine's open client connections to a stand-in's port.
+        /// </summary>
+        private static int Connections(int port)
+        {
+            return Array.FindAll(IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections(),
+                c => c.RemoteEndPoint.Port == port && c.State == TcpState.Established).Length;
+        }
+
         [Fact]
         public void ConnectAndLogin()
         {
@@ -87,6 +97,19 @@ namespace ClientBridge.Tests
 
                 Assert.Equal(0, bridge.ProgramLogin(new object[] { "admin", "secreto" }, out data, out error));
                 Assert.Equal(new object[] { "admin" }, data);
+            }
+            // Building the channel again releases the previous one and its connection. A server of
+            // its own keeps other tests' connections out of the count.
+            using (StandIn own = new StandIn())
+            using (AppServerBridge bridge = new AppServerBridge())
+            {
+                object data;
+                string error;
+                bridge.Set_Appserver("127.0.0.1", own.Port.ToString());
+                bridge.ProgramLogin(new object[] { "admin", "secreto" }, out data, out error);
+                bridge.Set_Appserver("127.0.0.1", own.Port.ToString());
+                Assert.Equal(0, bridge.ProgramLogin(new object[] { "admin", "secreto" }, out data, out error));
+                Assert.Equal(1, Connections(own.Port));
             }
         }
 
