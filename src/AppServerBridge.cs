@@ -29,11 +29,11 @@ namespace ClientBridge
         private object g_data_out;
         private string g_Txterror;
         /// <summary>
-        /// g_valueA and g_valueB keep the Set_Appserver arguments so a reconnect can build an
+        /// g_host and g_port keep the Set_Appserver arguments so a reconnect can build an
         /// identical channel.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         /// <summary>
         /// Shown to COM callers when a call fails from a timeout, or from a dropped connection on
@@ -529,22 +529,22 @@ namespace ClientBridge
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
             }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             // The previous channel is aborted, not closed, so its connection and server session are
             // released at once even when a reconnect finds it broken.
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IAppServerService>(host, port).Channel;
         }
         #endregion
 
