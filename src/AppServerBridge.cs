@@ -20,7 +20,7 @@ namespace ClientBridge
         /// This is the WCF channel. Set_Appserver replaces it, and so does every reconnect. The
         /// service contract requires a session, so server-side state lives with this channel.
         /// </summary>
-        private IAppServerService com;
+        private IAppServerService channel;
         /// <summary>
         /// This holds the last login input. InicializaServer replays it after it rebuilds the
         /// channel.
@@ -50,7 +50,7 @@ namespace ClientBridge
                 // FaultException derives from CommunicationException, so its catch must stay
                 // first. Otherwise server faults would be treated as dropped connections and the
                 // call would be retried.
-                result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                result = channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result becomes DBNull.Value, so the COM client receives a Null variant.
                 if (result == null)
                     return DBNull.Value;
@@ -67,7 +67,7 @@ namespace ClientBridge
                 // this retry is thrown from the catch block, so the sibling catches do not handle
                 // it. It reaches the caller unwrapped.
                 InicializaServer();
-                result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                result = channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (result == null)
                     return DBNull.Value;
                 else
@@ -76,7 +76,7 @@ namespace ClientBridge
             catch (System.TimeoutException)
             {
                 InicializaServer();
-                result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                result = channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (result == null)
                     return DBNull.Value;
                 else
@@ -109,7 +109,7 @@ namespace ClientBridge
             try
             {
                 object res;
-                res = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p, ref OwnerData);
+                res = channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p, ref OwnerData);
                 // Params is always reset to "" after the call, so anything the server writes back
                 // into p is not returned to the caller.
                 Params = "";
@@ -123,7 +123,7 @@ namespace ClientBridge
             {
                 object res;
                 InicializaServer();
-                res = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p, ref OwnerData);
+                res = channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p, ref OwnerData);
                 Params = "";
                 return res;
             }
@@ -131,7 +131,7 @@ namespace ClientBridge
             {
                 object res;
                 InicializaServer();
-                res = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p, ref OwnerData);
+                res = channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p, ref OwnerData);
                 Params = "";
                 return res;
             }
@@ -155,7 +155,7 @@ namespace ClientBridge
             }
             try
             {
-                return com.AS_DataRequest(ProviderName, p);
+                return channel.AS_DataRequest(ProviderName, p);
             }
             catch (System.ServiceModel.FaultException ef)
             {
@@ -164,7 +164,7 @@ namespace ClientBridge
             catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
-                return com.AS_DataRequest(ProviderName, p);
+                return channel.AS_DataRequest(ProviderName, p);
             }
             catch (System.TimeoutException tm)
             {
@@ -182,7 +182,7 @@ namespace ClientBridge
         {
             try
             {
-                return com.AS_GetProviderNames();
+                return channel.AS_GetProviderNames();
             }
             catch (System.ServiceModel.FaultException ef)
             {
@@ -191,7 +191,7 @@ namespace ClientBridge
             catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
-                return com.AS_GetProviderNames();
+                return channel.AS_GetProviderNames();
             }
             catch (System.TimeoutException tm)
             {
@@ -207,7 +207,7 @@ namespace ClientBridge
         {
             try
             {
-                return com.AS_GetParams(ProviderName, ref OwnerData);
+                return channel.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (System.ServiceModel.FaultException ef)
             {
@@ -216,7 +216,7 @@ namespace ClientBridge
             catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
-                return com.AS_GetParams(ProviderName, ref OwnerData);
+                return channel.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (System.TimeoutException tm)
             {
@@ -233,7 +233,7 @@ namespace ClientBridge
             try
             {
 
-                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return channel.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (System.ServiceModel.FaultException ef)
             {
@@ -242,7 +242,7 @@ namespace ClientBridge
             catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
-                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return channel.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (System.TimeoutException tm)
             {
@@ -262,7 +262,7 @@ namespace ClientBridge
         {
             try
             {
-                com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
+                channel.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
             }
             catch (System.ServiceModel.FaultException ef)
             {
@@ -294,7 +294,7 @@ namespace ClientBridge
                 g_data_in = p_data_in;
                 object[] DataIN = (object[])(p_data_in);
                 object[] DataOUT;
-                int res = com.ProgramLogin(DataIN, out DataOUT, out p_txtError);
+                int res = channel.ProgramLogin(DataIN, out DataOUT, out p_txtError);
                 p_data_out = (object)(DataOUT);
                 return res;
             }
@@ -338,7 +338,7 @@ namespace ClientBridge
             try
             {
                 object[] DataOUT;
-                int res = com.Generic(p, out DataOUT);
+                int res = channel.Generic(p, out DataOUT);
                 pDataOUT = (object)(DataOUT);
                 return res;
             }
@@ -364,7 +364,7 @@ namespace ClientBridge
         {
             try
             {
-                return com.BuscarFechaServidor();
+                return channel.BuscarFechaServidor();
             }
             catch (System.ServiceModel.FaultException ef)
             {
@@ -387,7 +387,7 @@ namespace ClientBridge
         {
             try
             {
-                com.ActualizarSalidas(pStCodProg);
+                channel.ActualizarSalidas(pStCodProg);
             }
             catch (System.ServiceModel.FaultException ef)
             {
@@ -412,7 +412,7 @@ namespace ClientBridge
             {
                 object[] DataIN = (object[])(pArrPrograma);
                 object[] DataOUT;
-                com.BuscarPathProgramaArreglo(DataIN, pStParams, pStTipUsua, pStCodUsua, out DataOUT);
+                channel.BuscarPathProgramaArreglo(DataIN, pStParams, pStTipUsua, pStCodUsua, out DataOUT);
                 pDataOUT = (object)(DataOUT);
             }
             catch (System.ServiceModel.FaultException ef)
@@ -437,7 +437,7 @@ namespace ClientBridge
             try
             {
                 object[] DataIN = (object[])(pDataIN);
-                int res = com.GenerarRMT(DataIN);
+                int res = channel.GenerarRMT(DataIN);
                 return res;
             }
             catch (System.ServiceModel.FaultException ef)
@@ -462,7 +462,7 @@ namespace ClientBridge
             try
             {
                 object[] DataIN = (object[])(pDataIN);
-                com.AsignaEmpresa(DataIN);
+                channel.AsignaEmpresa(DataIN);
             }
             catch (System.ServiceModel.FaultException ef)
             {
@@ -487,7 +487,7 @@ namespace ClientBridge
             {
                 object[] DataIN = (object[])(pDataIN);
                 object[] DataOUT;
-                int res = com.EjecutarSQL(DataIN, out DataOUT, out pStError);
+                int res = channel.EjecutarSQL(DataIN, out DataOUT, out pStError);
                 pDataOUT = (object)(DataOUT);
                 return res;
             }
@@ -502,7 +502,7 @@ namespace ClientBridge
                 // not in scope here.
                 object[] DataIN = (object[])pDataIN;
                 object[] DataOUT;
-                int res = com.EjecutarSQL(DataIN, out DataOUT, out pStError);
+                int res = channel.EjecutarSQL(DataIN, out DataOUT, out pStError);
                 pDataOUT = (object)(DataOUT);
                 return res;
             }
@@ -511,7 +511,7 @@ namespace ClientBridge
                 InicializaServer();
                 object[] DataIN = (object[])pDataIN;
                 object[] DataOUT;
-                int res = com.EjecutarSQL(DataIN, out DataOUT, out pStError);
+                int res = channel.EjecutarSQL(DataIN, out DataOUT, out pStError);
                 pDataOUT = (object)(DataOUT);
                 return res;
             }
@@ -542,9 +542,9 @@ namespace ClientBridge
             g_port = port;
             // The previous channel is aborted, not closed, so its connection and server session are
             // released at once even when a reconnect finds it broken.
-            if (com != null)
-                ((IClientChannel)com).Abort();
-            com = new ServiceWrapper<IAppServerService>(host, port).Channel;
+            if (channel != null)
+                ((IClientChannel)channel).Abort();
+            channel = new ServiceWrapper<IAppServerService>(host, port).Channel;
         }
         #endregion
 
@@ -559,12 +559,12 @@ namespace ClientBridge
         /// </summary>
         public void Dispose()
         {
-           if (com != null)
+           if (channel != null)
             {
-                if (((IClientChannel)com).State == CommunicationState.Faulted)
-                    ((IClientChannel)com).Abort();
+                if (((IClientChannel)channel).State == CommunicationState.Faulted)
+                    ((IClientChannel)channel).Abort();
                 else
-                    ((IClientChannel)com).Close();
+                    ((IClientChannel)channel).Close();
             }         
         }
 
