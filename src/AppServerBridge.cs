@@ -295,7 +295,7 @@ namespace ClientBridge
                 object[] DataIN = (object[])(p_data_in);
                 object[] DataOUT;
                 int res = channel.ProgramLogin(DataIN, out DataOUT, out p_txtError);
-                p_data_out = (object)(DataOUT);
+                p_data_out = DataOUT;
                 return res;
             }
             catch (System.ServiceModel.FaultException ef)
@@ -339,7 +339,7 @@ namespace ClientBridge
             {
                 object[] DataOUT;
                 int res = channel.Generic(p, out DataOUT);
-                pDataOUT = (object)(DataOUT);
+                pDataOUT = DataOUT;
                 return res;
             }
             catch (System.ServiceModel.FaultException ef)
@@ -413,7 +413,7 @@ namespace ClientBridge
                 object[] DataIN = (object[])(pArrPrograma);
                 object[] DataOUT;
                 channel.BuscarPathProgramaArreglo(DataIN, pStParams, pStTipUsua, pStCodUsua, out DataOUT);
-                pDataOUT = (object)(DataOUT);
+                pDataOUT = DataOUT;
             }
             catch (System.ServiceModel.FaultException ef)
             {
@@ -437,8 +437,7 @@ namespace ClientBridge
             try
             {
                 object[] DataIN = (object[])(pDataIN);
-                int res = channel.GenerarRMT(DataIN);
-                return res;
+                return channel.GenerarRMT(DataIN);
             }
             catch (System.ServiceModel.FaultException ef)
             {
@@ -488,7 +487,7 @@ namespace ClientBridge
                 object[] DataIN = (object[])(pDataIN);
                 object[] DataOUT;
                 int res = channel.EjecutarSQL(DataIN, out DataOUT, out pStError);
-                pDataOUT = (object)(DataOUT);
+                pDataOUT = DataOUT;
                 return res;
             }
             catch (System.ServiceModel.FaultException ef)
@@ -503,7 +502,7 @@ namespace ClientBridge
                 object[] DataIN = (object[])pDataIN;
                 object[] DataOUT;
                 int res = channel.EjecutarSQL(DataIN, out DataOUT, out pStError);
-                pDataOUT = (object)(DataOUT);
+                pDataOUT = DataOUT;
                 return res;
             }
             catch (System.TimeoutException)
@@ -512,7 +511,7 @@ namespace ClientBridge
                 object[] DataIN = (object[])pDataIN;
                 object[] DataOUT;
                 int res = channel.EjecutarSQL(DataIN, out DataOUT, out pStError);
-                pDataOUT = (object)(DataOUT);
+                pDataOUT = DataOUT;
                 return res;
             }
             catch (Exception ex)
