@@ -39,7 +39,7 @@ namespace ClientBridge
         /// Shown to COM callers when a call fails from a timeout, or from a dropped connection on
         /// methods that do not retry.
         /// </summary>
-        private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private string TimeoutMessage = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         #region Metodos que deben implementar las aplicaciones DataSnap
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
@@ -170,7 +170,7 @@ namespace ClientBridge
             {
                 // Unlike AS_ApplyUpdates and AS_GetRecords, a timeout here is not retried. The
                 // caller gets the inactivity message instead.
-                throw new System.Runtime.InteropServices.COMException(tm.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(tm.GetType().FullName + TimeoutMessage);
             }
             catch (Exception ex)
             {
@@ -195,7 +195,7 @@ namespace ClientBridge
             }
             catch (System.TimeoutException tm)
             {
-                throw new System.Runtime.InteropServices.COMException(tm.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(tm.GetType().FullName + TimeoutMessage);
             }
             catch (Exception ex)
             {
@@ -220,7 +220,7 @@ namespace ClientBridge
             }
             catch (System.TimeoutException tm)
             {
-                throw new System.Runtime.InteropServices.COMException(tm.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(tm.GetType().FullName + TimeoutMessage);
             }
             catch (Exception ex)
             {
@@ -246,7 +246,7 @@ namespace ClientBridge
             }
             catch (System.TimeoutException tm)
             {
-                throw new System.Runtime.InteropServices.COMException(tm.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(tm.GetType().FullName + TimeoutMessage);
             }
             catch (Exception ex)
             {
@@ -274,7 +274,7 @@ namespace ClientBridge
             }
             catch (System.TimeoutException tm)
             {
-                throw new System.Runtime.InteropServices.COMException(tm.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(tm.GetType().FullName + TimeoutMessage);
             }
             catch (Exception ex)
             {
@@ -348,11 +348,11 @@ namespace ClientBridge
             }
             catch (System.ServiceModel.CommunicationException ex1)
             {
-                throw new System.Runtime.InteropServices.COMException(ex1.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex1.GetType().FullName + TimeoutMessage);
             }
             catch (System.TimeoutException tm)
             {
-                throw new System.Runtime.InteropServices.COMException(tm.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(tm.GetType().FullName + TimeoutMessage);
             }
             catch (Exception ex)
             {
@@ -372,11 +372,11 @@ namespace ClientBridge
             }
             catch (System.ServiceModel.CommunicationException ex1)
             {
-                throw new System.Runtime.InteropServices.COMException(ex1.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex1.GetType().FullName + "  " + TimeoutMessage);
             }
             catch (System.TimeoutException tm)
             {
-                throw new System.Runtime.InteropServices.COMException(tm.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(tm.GetType().FullName + "  " + TimeoutMessage);
             }
             catch (Exception ex)
             {
@@ -395,11 +395,11 @@ namespace ClientBridge
             }
             catch (System.ServiceModel.CommunicationException ex1)
             {
-                throw new System.Runtime.InteropServices.COMException(ex1.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex1.GetType().FullName + "  " + TimeoutMessage);
             }
             catch (System.TimeoutException tm)
             {
-                throw new System.Runtime.InteropServices.COMException(tm.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(tm.GetType().FullName + "  " + TimeoutMessage);
             }
             catch (Exception ex)
             {
@@ -421,11 +421,11 @@ namespace ClientBridge
             }
             catch (System.ServiceModel.CommunicationException ex1)
             {
-                throw new System.Runtime.InteropServices.COMException(ex1.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex1.GetType().FullName + "  " + TimeoutMessage);
             }
             catch (System.TimeoutException tm)
             {
-                throw new System.Runtime.InteropServices.COMException(tm.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(tm.GetType().FullName + "  " + TimeoutMessage);
             }
             catch (Exception ex)
             {
@@ -445,11 +445,11 @@ namespace ClientBridge
             }
             catch (System.ServiceModel.CommunicationException ex1)
             {
-                throw new System.Runtime.InteropServices.COMException(ex1.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex1.GetType().FullName + "  " + TimeoutMessage);
             }
             catch (System.TimeoutException tm)
             {
-                throw new System.Runtime.InteropServices.COMException(tm.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(tm.GetType().FullName + "  " + TimeoutMessage);
             }
             catch (Exception ex)
             {
@@ -469,11 +469,11 @@ namespace ClientBridge
             }
             catch (System.ServiceModel.CommunicationException ex1)
             {
-                throw new System.Runtime.InteropServices.COMException(ex1.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex1.GetType().FullName + "  " + TimeoutMessage);
             }
             catch (System.TimeoutException tm)
             {
-                throw new System.Runtime.InteropServices.COMException(tm.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(tm.GetType().FullName + "  " + TimeoutMessage);
             }
             catch (Exception ex)
             {
